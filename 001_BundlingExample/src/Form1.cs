@@ -1,0 +1,130 @@
+using System;
+using System.ComponentModel;
+using System.Drawing;
+using System.Windows.Forms;
+using OpenTK;
+using KDEBundling;
+using OpenTK.Graphics;
+using System.Drawing.Drawing2D;
+
+namespace BundlingExample
+{
+    public class Form1 : Form
+    {
+        private System.ComponentModel.IContainer components = null;
+        private System.Windows.Forms.Button button1;
+        private KDEBundling.KDEBundling TheKDBBundling;
+        private GLControl ViewOriginalGraph;
+        private GLControl ViewBundledGraph;
+
+        protected override void Dispose(bool disposing)
+        {
+            if (disposing && (components != null))
+            {
+                components.Dispose();
+            }
+            base.Dispose(disposing);
+        }
+
+        private void InitializeComponent()
+        {
+            this.button1 = new System.Windows.Forms.Button();
+            this.SuspendLayout();
+            // 
+            // button1
+            // 
+            this.button1.Location = new System.Drawing.Point(276, 330);
+            this.button1.Name = "button1";
+            this.button1.Size = new System.Drawing.Size(75, 23);
+            this.button1.TabIndex = 1;
+            this.button1.Text = "Bundle";
+            this.button1.UseVisualStyleBackColor = true;
+            this.button1.Click += new System.EventHandler(this.button1_Click);
+            // 
+            // Form1
+            // 
+            this.AutoScaleDimensions = new System.Drawing.SizeF(6F, 13F);
+            this.AutoScaleMode = System.Windows.Forms.AutoScaleMode.Font;
+            this.ClientSize = new System.Drawing.Size(648, 366);
+            this.Controls.Add(this.button1);
+            this.Name = "Form1";
+            this.Text = "Bundling example";
+            this.Load += Form1_Load;
+            this.ResumeLayout(false);
+        }
+
+        public Form1()
+        {
+            InitializeComponent();
+        }
+
+        private void button1_Click(object sender, EventArgs e)
+        {
+            Record[][] Testset = CreateTestDataset();
+            TheKDBBundling = new KDEBundling.KDEBundling();
+
+            TheKDBBundling.SetData(Testset);
+            TheKDBBundling.DoBundling();
+            var dump = TheKDBBundling.RecordsCurrent;
+
+            // GL calls go to whichever context is current, so this must come before any drawing.
+            // The control exists only after Form1_Load.
+            ViewBundledGraph.MakeCurrent();
+            OpenTK.Graphics.GL.Color3(System.Drawing.Color.Black);
+            foreach (Record[] records in Testset)
+            {
+                OpenTK.Graphics.GL.Begin(BeginMode.LineStrip);
+                foreach (Record record in records)
+                {
+                    OpenTK.Graphics.GL.Vertex2(record.X, record.Y);
+                }
+                OpenTK.Graphics.GL.End();
+            }
+            // Shows the frame drawn into the back buffer.
+            ViewBundledGraph.SwapBuffers();
+        }
+
+        /// <summary>
+        /// Builds 10 strips of 10 records. Strip i starts at (i/10, 0) and steps toward (1 - i/10,
+        /// 1), so every strip's sixth record lands on (0.5, 0.5). For i = 2 the x step is 0.06, and
+        /// the last record is at (0.74, 0.9).
+        /// </summary>
+        private Record[][] CreateTestDataset()
+        {
+            int numberOfDataPoints = 10;
+            int numberOfLines = 10;
+            Record[][] set = new Record[numberOfDataPoints][];
+            for (int i = 0; i < numberOfDataPoints; i++)
+            {
+                set[i] = new Record[numberOfLines];
+                for (int j = 0; j < numberOfLines; j++)
+                {
+                    var y = 1.0 / numberOfLines;
+                    var x = (1.0 - 2 * ((double)i / numberOfDataPoints)) / numberOfLines;
+
+                    set[i][j] = new Record((i / (double)numberOfDataPoints) + x * j, y * j, 1);
+                }
+            }
+            return set;
+        }
+
+        /// <summary>
+        /// The second view starts at x = 318, leaving 6 pixels after the first view, which ends at
+        /// 312.
+        /// </summary>
+        private void Form1_Load(object sender, EventArgs e)
+        {
+            ViewOriginalGraph = new GLControl();
+            this.ViewOriginalGraph.Location = new System.Drawing.Point(12, 12);
+            this.ViewOriginalGraph.Size = new System.Drawing.Size(300, 300);
+            this.Controls.Add(this.ViewOriginalGraph);
+
+            this.ViewBundledGraph = new GLControl();
+            this.ViewBundledGraph.Location = new System.Drawing.Point(318, 12);
+            this.ViewBundledGraph.Size = new System.Drawing.Size(300, 300);
+            this.Controls.Add(this.ViewBundledGraph);
+
+
+        }
+    }
+}
