@@ -70,15 +70,15 @@ namespace BundlingExample
             // GL calls go to whichever context is current, so this must come before any drawing.
             // The control exists only after Form1_Load.
             ViewBundledGraph.MakeCurrent();
-            OpenTK.Graphics.GL.Color3(System.Drawing.Color.Black);
+            OpenTK.Graphics.OpenGL.GL.Color3(System.Drawing.Color.Black);
             foreach (Record[] records in Testset)
             {
-                OpenTK.Graphics.GL.Begin(BeginMode.LineStrip);
+                OpenTK.Graphics.OpenGL.GL.Begin(OpenTK.Graphics.OpenGL.BeginMode.LineStrip);
                 foreach (Record record in records)
                 {
-                    OpenTK.Graphics.GL.Vertex2(record.X, record.Y);
+                    OpenTK.Graphics.OpenGL.GL.Vertex2(record.X, record.Y);
                 }
-                OpenTK.Graphics.GL.End();
+                OpenTK.Graphics.OpenGL.GL.End();
             }
             // Shows the frame drawn into the back buffer.
             ViewBundledGraph.SwapBuffers();

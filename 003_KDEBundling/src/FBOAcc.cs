@@ -121,7 +121,7 @@ namespace KDEBundling
             GL.TexEnv(TextureEnvTarget.PointSprite, TextureEnvParameter.CoordReplace, 1.0f);
 
             float clearColor = 0.0f;
-            GL.ClearBuffer(ClearBuffer.Color, (int)Renderbuffer, ref clearColor);
+            GL.ClearBuffer(ClearBuffer.Color, 0, ref clearColor);
 
             // Low intensity keeps sums from large point counts in range before normalization.
             float brushInt = 0.003f;
