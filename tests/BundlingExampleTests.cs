@@ -1,7 +1,10 @@
 using System.Linq;
 using System.Reflection;
+using System.Windows.Forms;
 using BundlingExample;
 using KDEBundling;
+using OpenTK;
+using OpenTK.Graphics.OpenGL;
 using Xunit;
 using Record = KDEBundling.Record;
 
@@ -34,6 +37,29 @@ namespace Tests
                     Record a = original[i][0], b = original[i][9];
                     Assert.Contains(bundled[i].Skip(1).Take(bundled[i].Length - 2),
                         r => System.Math.Abs((b.X - a.X) * (r.Y - a.Y) - (b.Y - a.Y) * (r.X - a.X)) > 0.01);
+                }
+            }
+        }
+
+        [Fact]
+        public void Form1BundleDrawsTheBundledTrailsOverAClearedView()
+        {
+            using (Form1 form = new Form1())
+            {
+                form.Show();
+                ((Button)form.Controls["button1"]).PerformClick();
+                Record[][] bundled = ((KDEBundling.KDEBundling)typeof(Form1).GetField("TheKDBBundling", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).RecordsCurrent;
+                ((GLControl)typeof(Form1).GetField("ViewBundledGraph", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).MakeCurrent();
+                float[] red = new float[300 * 300];
+                // Mesa's software OpenGL keeps the swapped frame in the back buffer, which is read by default.
+                GL.ReadPixels(0, 0, 300, 300, PixelFormat.Red, PixelType.Float, red);
+
+                Assert.True(red.Count(v => System.Math.Abs(v - System.Drawing.Color.LightGray.R / 255f) < 0.01) > red.Length / 2);
+                // Every bundled point lies on a drawn line: a dark pixel within one pixel of it.
+                foreach (Record r in bundled.SelectMany(t => t))
+                {
+                    int x = (int)(r.X * 299), y = (int)(r.Y * 299);
+                    Assert.Contains(Enumerable.Range(0, 9), k => red[System.Math.Min(299, System.Math.Max(0, y + k / 3 - 1)) * 300 + System.Math.Min(299, System.Math.Max(0, x + k % 3 - 1))] < 0.5f);
                 }
             }
         }

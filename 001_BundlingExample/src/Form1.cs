@@ -70,13 +70,17 @@ namespace BundlingExample
             // GL calls go to whichever context is current, so this must come before any drawing.
             // The control exists only after Form1_Load.
             ViewBundledGraph.MakeCurrent();
+            OpenTK.Graphics.OpenGL.GL.Viewport(0, 0, ViewBundledGraph.Width, ViewBundledGraph.Height);
+            OpenTK.Graphics.OpenGL.GL.ClearColor(System.Drawing.Color.LightGray);
+            OpenTK.Graphics.OpenGL.GL.Clear(OpenTK.Graphics.OpenGL.ClearBufferMask.ColorBufferBit);
             OpenTK.Graphics.OpenGL.GL.Color3(System.Drawing.Color.Black);
-            foreach (Record[] records in Testset)
+            foreach (Record[] records in dump)
             {
                 OpenTK.Graphics.OpenGL.GL.Begin(OpenTK.Graphics.OpenGL.BeginMode.LineStrip);
                 foreach (Record record in records)
                 {
-                    OpenTK.Graphics.OpenGL.GL.Vertex2(record.X, record.Y);
+                    // Maps data in [0,1] onto OpenGL's [-1,1] clip range.
+                    OpenTK.Graphics.OpenGL.GL.Vertex2(record.X * 2 - 1, record.Y * 2 - 1);
                 }
                 OpenTK.Graphics.OpenGL.GL.End();
             }
