@@ -118,6 +118,13 @@ namespace Tests
                 acc.ComputeSplatting(100, 15, new[] { new[] { new Record(0.75, 0.75, 0) } }, map);
                 Assert.Equal(0f, map[25 * 100 + 25]);
                 Assert.Equal(1f, map[75 * 100 + 75], 2);
+
+                // The normalization variant clears too, and its upload leaves the kernel sprite as it was.
+                acc.ComputeSplattingWithMapNormalization(100, 15, new[] { new[] { new Record(0.25, 0.25, 0) } }, map);
+                Assert.Equal(0f, map[75 * 100 + 75]);
+                acc.ComputeSplattingWithMapNormalization(100, 15, new[] { new[] { new Record(0.75, 0.75, 0) } }, map);
+                Assert.Equal(0f, map[25 * 100 + 25]);
+                Assert.Equal(1f, map[75 * 100 + 75], 2);
             }
         }
     }

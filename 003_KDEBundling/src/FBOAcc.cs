@@ -19,6 +19,7 @@ namespace KDEBundling
 
         private const int kernelTextureSize = 100;
         private int TextureSpriteId;
+        private int TextureMapId;
 
         /// <summary>
         /// The renderbuffer and viewport use this width while the readback uses texW; both must
@@ -40,9 +41,11 @@ namespace KDEBundling
             if (FBOHandle != 0)
                 GL.Ext.DeleteFramebuffers(1, ref FBOHandle);
             if (Renderbuffer != 0)
-                GL.DeleteTextures(1, ref Renderbuffer);
+                GL.Ext.DeleteRenderbuffers(1, ref Renderbuffer);
             if (TextureSpriteId != 0)
                 GL.DeleteTexture(TextureSpriteId);
+            if (TextureMapId != 0)
+                GL.DeleteTexture(TextureMapId);
         }
 
         /// <summary>
@@ -181,6 +184,9 @@ namespace KDEBundling
             GL.Enable(EnableCap.PointSprite);
             GL.TexEnv(TextureEnvTarget.PointSprite, TextureEnvParameter.CoordReplace, 1.0f);
 
+            float clearColor = 0.0f;
+            GL.ClearBuffer(ClearBuffer.Color, 0, ref clearColor);
+
             float brushInt = 0.003f;
             GL.Color3(brushInt, 0.0f, 0.0f);
             GL.Begin(BeginMode.Points);
@@ -203,8 +209,11 @@ namespace KDEBundling
             GL.Ext.BindRenderbuffer(RenderbufferTarget.RenderbufferExt, 0);
             GL.BindTexture(TextureTarget.Texture2D, 0);
 
-            // Uploads the normalized map into the texture name held in Renderbuffer.
-            GL.BindTexture(TextureTarget.Texture2D, Renderbuffer);
+            // Uploads the normalized map into its own texture; renderbuffer and texture names are
+            // counted apart, so the renderbuffer's name may be the kernel sprite's.
+            if (TextureMapId == 0)
+                TextureMapId = GL.GenTexture();
+            GL.BindTexture(TextureTarget.Texture2D, TextureMapId);
             GL.TexImage2D<float>(TextureTarget.Texture2D, 0, PixelInternalFormat.R32f, texW, texW, 0,
             PixelFormat.Red, PixelType.Float, accF);
 
