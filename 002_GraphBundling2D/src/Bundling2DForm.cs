@@ -270,8 +270,8 @@ namespace GraphBundling2D
                     // Neighbors in row 0, column 0 or past the last row are skipped.
                     if ((pointIndex + tmpIndex) / AccResolution > 0
                         && (pointIndex + tmpIndex) / AccResolution < AccResolution
-                        && (pointIndex + tmpIndex) % AccResolution > 0
-                        && (pointIndex + tmpIndex) % AccResolution < AccResolution)
+                        && pointIndex % AccResolution + j - GradientW / 2 > 0
+                        && pointIndex % AccResolution + j - GradientW / 2 < AccResolution)
                     {
                         float currentValue = AccMap[pointIndex + tmpIndex];
                         float dx = i - GradientW / 2;

@@ -386,8 +386,7 @@ namespace KDEBundling
         /// </summary>
         public void ComputeGradient_selrelia(float[] accMap, int gradientW, float attractionFactor)
         {
-            // Gradients are written only where they pass the threshold, so cells left flat keep
-            // last pass's values.
+            // Cells below the threshold count as flat and get a zero gradient.
             Parallel.For(0, gradientW - 1, y =>
             {
                 int curLineOffs = y * gradientW;
@@ -409,6 +408,11 @@ namespace KDEBundling
                         grad.Normalize();
                         GradientX[ind] = grad.X * attractionFactor;
                         GradientY[ind] = grad.Y * attractionFactor;
+                    }
+                    else
+                    {
+                        GradientX[ind] = 0.0f;
+                        GradientY[ind] = 0.0f;
                     }
                 });
             });
