@@ -13,7 +13,7 @@ namespace BundlingExample
     {
         private System.ComponentModel.IContainer components = null;
         private System.Windows.Forms.Button button1;
-        private KDEBundling.KDEBundling TheKDBBundling;
+        private KDEBundling.KDEBundling TheKDEBundling;
         private GLControl ViewOriginalGraph;
         private GLControl ViewBundledGraph;
 
@@ -61,11 +61,10 @@ namespace BundlingExample
         private void button1_Click(object sender, EventArgs e)
         {
             Record[][] Testset = CreateTestDataset();
-            TheKDBBundling = new KDEBundling.KDEBundling();
+            TheKDEBundling = new KDEBundling.KDEBundling();
 
-            TheKDBBundling.SetData(Testset);
-            TheKDBBundling.DoBundling();
-            var dump = TheKDBBundling.RecordsCurrent;
+            TheKDEBundling.SetData(Testset);
+            TheKDEBundling.DoBundling();
 
             // GL calls go to whichever context is current, so this must come before any drawing.
             // The control exists only after Form1_Load.
@@ -74,7 +73,7 @@ namespace BundlingExample
             OpenTK.Graphics.OpenGL.GL.ClearColor(System.Drawing.Color.LightGray);
             OpenTK.Graphics.OpenGL.GL.Clear(OpenTK.Graphics.OpenGL.ClearBufferMask.ColorBufferBit);
             OpenTK.Graphics.OpenGL.GL.Color3(System.Drawing.Color.Black);
-            foreach (Record[] records in dump)
+            foreach (Record[] records in TheKDEBundling.RecordsCurrent)
             {
                 OpenTK.Graphics.OpenGL.GL.Begin(OpenTK.Graphics.OpenGL.BeginMode.LineStrip);
                 foreach (Record record in records)
@@ -95,18 +94,18 @@ namespace BundlingExample
         /// </summary>
         private Record[][] CreateTestDataset()
         {
-            int numberOfDataPoints = 10;
             int numberOfLines = 10;
-            Record[][] set = new Record[numberOfDataPoints][];
-            for (int i = 0; i < numberOfDataPoints; i++)
+            int numberOfDataPoints = 10;
+            Record[][] set = new Record[numberOfLines][];
+            for (int i = 0; i < numberOfLines; i++)
             {
-                set[i] = new Record[numberOfLines];
-                for (int j = 0; j < numberOfLines; j++)
+                set[i] = new Record[numberOfDataPoints];
+                for (int j = 0; j < numberOfDataPoints; j++)
                 {
-                    var y = 1.0 / numberOfLines;
-                    var x = (1.0 - 2 * ((double)i / numberOfDataPoints)) / numberOfLines;
+                    var y = 1.0 / numberOfDataPoints;
+                    var x = (1.0 - 2 * ((double)i / numberOfLines)) / numberOfDataPoints;
 
-                    set[i][j] = new Record((i / (double)numberOfDataPoints) + x * j, y * j, 1);
+                    set[i][j] = new Record((i / (double)numberOfLines) + x * j, y * j, 1);
                 }
             }
             return set;

@@ -11,7 +11,7 @@ namespace BundlingExample
 {
     public class KDEBundlingForm : Form
     {
-        KDEBundling.KDEBundling TheKDBBundling;
+        KDEBundling.KDEBundling TheKDEBundling;
 
         GLControl ViewOriginalGraph;
         GLControl ViewBundledGraph;
@@ -37,7 +37,7 @@ namespace BundlingExample
             this.ClientSize = new System.Drawing.Size(629, 324);
             this.Name = "Form1";
             this.Text = "KDE Bundling example";
-            this.Load += new System.EventHandler(this.Form1_Load);
+            this.Load += new System.EventHandler(this.KDEBundlingForm_Load);
             this.ResumeLayout(false);
         }
 
@@ -46,7 +46,7 @@ namespace BundlingExample
             InitializeComponent();
         }
 
-        private void Form1_Load(object sender, EventArgs e)
+        private void KDEBundlingForm_Load(object sender, EventArgs e)
         {
             ViewOriginalGraph = new GLControl();
             ViewOriginalGraph.Location = new System.Drawing.Point(12, 12);
@@ -63,33 +63,34 @@ namespace BundlingExample
 
             OriginalGraph = CreateTestDataset();
 
-            TheKDBBundling = new KDEBundling.KDEBundling();
-            TheKDBBundling.SetData(OriginalGraph);
-            TheKDBBundling.DoBundling();
+            TheKDEBundling = new KDEBundling.KDEBundling();
+            TheKDEBundling.SetData(OriginalGraph);
+            TheKDEBundling.DoBundling();
             // Both datasets are assigned in this handler before any Paint is handled, so the paint
             // handlers can read them.
-            BundledGraph = TheKDBBundling.RecordsCurrent;
+            BundledGraph = TheKDEBundling.RecordsCurrent;
         }
 
         private Record[][] CreateTestDataset()
         {
-            int n1 = 10;
-            int n2 = 10;
+            int numberOfLines = 10;
+            int numberOfPoints = 10;
 
-            Record[][] graph = new Record[n1][];
-            for (int i = 0; i < n1; i++)
+            Record[][] graph = new Record[numberOfLines][];
+            for (int i = 0; i < numberOfLines; i++)
             {
-                graph[i] = new Record[n2];
-                for (int j = 0; j < n2; j++)
+                graph[i] = new Record[numberOfPoints];
+                for (int j = 0; j < numberOfPoints; j++)
                 {
-                    double yj = 1.0 / n2;
-                    // Each line's x-step shrinks from 1/n2 toward -1/n2 as i grows, so the lines
-                    // fan across one another. For i = 9, sumMod = -0.08, and x runs from 0.9 down
-                    // to 0.18.
-                    double sumMod = (1.0 - 2.0 * i / n1) / n2;
-                    // Line i starts at x = i/n1 on y = 0, and y rises by 1/n2 per point, ending at
-                    // y = 0.9. For i = 5, sumMod is 0, so that line stays vertical at x = 0.5.
-                    graph[i][j] = new Record((double)i / n1 + sumMod * j, yj * j, 1);
+                    double yStep = 1.0 / numberOfPoints;
+                    // Each line's x-step shrinks from 1/numberOfPoints toward -1/numberOfPoints as
+                    // i grows, so the lines fan across one another. For i = 9, xStep = -0.08, and x
+                    // runs from 0.9 down to 0.18.
+                    double xStep = (1.0 - 2.0 * i / numberOfLines) / numberOfPoints;
+                    // Line i starts at x = i/numberOfLines on y = 0, and y rises by 1/numberOfPoints
+                    // per point, ending at y = 0.9. For i = 5, xStep is 0, so that line stays
+                    // vertical at x = 0.5.
+                    graph[i][j] = new Record((double)i / numberOfLines + xStep * j, yStep * j, 1);
                 }
             }
 

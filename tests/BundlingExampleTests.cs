@@ -48,7 +48,7 @@ namespace Tests
             {
                 form.Show();
                 ((Button)form.Controls["button1"]).PerformClick();
-                Record[][] bundled = ((KDEBundling.KDEBundling)typeof(Form1).GetField("TheKDBBundling", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).RecordsCurrent;
+                Record[][] bundled = ((KDEBundling.KDEBundling)typeof(Form1).GetField("TheKDEBundling", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).RecordsCurrent;
                 ((GLControl)typeof(Form1).GetField("ViewBundledGraph", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(form)).MakeCurrent();
                 float[] red = new float[300 * 300];
                 // Mesa's software OpenGL keeps the swapped frame in the back buffer, which is read by default.
