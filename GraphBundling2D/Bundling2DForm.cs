@@ -49,7 +49,7 @@ namespace GraphBundling2D
             InitializeComponent();
             dataSet = new Database();
 
-            PictureBoxBundling.Paint += new PaintEventHandler(GLControl_Paint);
+            PictureBoxBundling.Paint += new PaintEventHandler(PictureBoxBundling_Paint);
         }
         #endregion
 
@@ -135,19 +135,19 @@ namespace GraphBundling2D
         /// <param name="removeDist">remove threshold</param>
         private void Resample(double splitDist, double removeDist)
         {
-            Vertex[][] tmp_V = dataSet.getCurrentTraj();
+            Vertex[][] trajectories = dataSet.getCurrentTraj();
 
-            for (int i = 0; i < tmp_V.Length; i++)
+            for (int i = 0; i < trajectories.Length; i++)
             {
-                System.Collections.Generic.List<Vertex> m_list = new System.Collections.Generic.List<Vertex>();
+                System.Collections.Generic.List<Vertex> resampled = new System.Collections.Generic.List<Vertex>();
 
                 // Every polyline needs at least one vertex; the first one is always kept.
-                m_list.Add(tmp_V[i][0]);
+                resampled.Add(trajectories[i][0]);
 
-                for (int j = 0; j < tmp_V[i].Length - 1; j++)
+                for (int j = 0; j < trajectories[i].Length - 1; j++)
                 {
-                    Vertex p0 = tmp_V[i][j];
-                    Vertex p1 = tmp_V[i][j + 1];
+                    Vertex p0 = trajectories[i][j];
+                    Vertex p1 = trajectories[i][j + 1];
 
                     double edgeLength = Math.Sqrt(((p0.getX() - p1.getX()) * (p0.getX() - p1.getX()) + (p0.getY() - p1.getY()) * (p0.getY() - p1.getY())));
 
@@ -155,17 +155,17 @@ namespace GraphBundling2D
                     // 0.005.
                     if (edgeLength > splitDist)
                     {
-                        m_list.Add(new Vertex((p0.getX() + p1.getX()) / 2, (p0.getY() + p1.getY()) / 2, (p0.getZ() + p1.getZ()) / 2, p0.getColor()));
+                        resampled.Add(new Vertex((p0.getX() + p1.getX()) / 2, (p0.getY() + p1.getY()) / 2, (p0.getZ() + p1.getZ()) / 2, p0.getColor()));
                     }
                     // The last vertex is always kept, so both endpoints survive resampling.
-                    if (!(edgeLength < removeDist) || j == tmp_V[i].Length - 2)
+                    if (!(edgeLength < removeDist) || j == trajectories[i].Length - 2)
                     {
-                        m_list.Add(p1);
+                        resampled.Add(p1);
                     }
                 }
-                tmp_V[i] = m_list.ToArray();
+                trajectories[i] = resampled.ToArray();
             }
-            dataSet.CurrentTraj = tmp_V;
+            dataSet.CurrentTraj = trajectories;
         }//Resample
 
         /// <summary>
@@ -200,7 +200,7 @@ namespace GraphBundling2D
         {
             // A new grid each call. Index is xBin*AccResolution + yBin; (0.5, 0.25) falls in
             // 150*300+75.
-            float[] Graph = new float[AccResolution * AccResolution];
+            float[] accMap = new float[AccResolution * AccResolution];
 
             foreach (Vertex[] trajPoints in dataSet.CurrentTraj)
             {
@@ -212,15 +212,15 @@ namespace GraphBundling2D
                     for (int i = 0; i < Kernel.Length; i += KernelSize)
                         for (int j = 0; j < KernelSize; j++)
                             if ((Convert.ToInt32(vert.getX() * AccResolution)) * AccResolution + (i / KernelSize - KernelSize / 2) * AccResolution > 0
-                                && (Convert.ToInt32(vert.getX() * AccResolution)) * AccResolution + (i / KernelSize - KernelSize / 2) * AccResolution < Graph.Length
+                                && (Convert.ToInt32(vert.getX() * AccResolution)) * AccResolution + (i / KernelSize - KernelSize / 2) * AccResolution < accMap.Length
                                 && Convert.ToInt32(vert.getY() * AccResolution) + (j - KernelSize / 2) > 0
                                 && Convert.ToInt32(vert.getY() * AccResolution) + (j - KernelSize / 2) < AccResolution)
                             {
-                                Graph[(Convert.ToInt32(vert.getX() * AccResolution)) * AccResolution + Convert.ToInt32(vert.getY() * AccResolution) + (i / KernelSize - KernelSize / 2) * AccResolution + (j - KernelSize / 2)] += Kernel[i + j];
+                                accMap[(Convert.ToInt32(vert.getX() * AccResolution)) * AccResolution + Convert.ToInt32(vert.getY() * AccResolution) + (i / KernelSize - KernelSize / 2) * AccResolution + (j - KernelSize / 2)] += Kernel[i + j];
                             }
                 }
             }
-            SplattedAccMap = Graph;
+            SplattedAccMap = accMap;
         }
 
         /// <summary>
@@ -308,8 +308,8 @@ namespace GraphBundling2D
         {
             return new PointF()
             {
-                X = (float)mouseScreenPos.X / (float)(PictureBoxBundling.Width - 1) * 2 - 1,
-                Y = (float)(PictureBoxBundling.Height - 1 - mouseScreenPos.Y) / (float)(PictureBoxBundling.Height - 1) * 2 - 1
+                X = (float)mouseScreenPos.X / (PictureBoxBundling.Width - 1) * 2 - 1,
+                Y = (float)(PictureBoxBundling.Height - 1 - mouseScreenPos.Y) / (PictureBoxBundling.Height - 1) * 2 - 1
             };
         }//GetOpenTKMousePosition
 
@@ -336,10 +336,10 @@ namespace GraphBundling2D
         /// <summary>
         /// Callback for repaint, now using Graphics
         /// </summary>
-        private void GLControl_Paint(object sender, PaintEventArgs e)
+        private void PictureBoxBundling_Paint(object sender, PaintEventArgs e)
         {
                 DrawData(e.Graphics);
-        }//GLControl_Paint
+        }//PictureBoxBundling_Paint
 
         /// <summary>
         /// Show points checkbox event

@@ -40,14 +40,12 @@ namespace GraphBundling2D
 
                 for (int j = 0; j < vertCount; j++)
                 {
-                    double xUpper = 1.0 / vertCount;
-                    double y = (1.0 - 2 * (i + 0.5) / num) / vertCount;
+                    double yStep = 1.0 / vertCount;
+                    double xStep = (1.0 - 2 * (i + 0.5) / num) / vertCount;
 
                     // Nine lines with y from 0.056 to 0.944; line 4 is vertical at x 4/9. At j 4
                     // every line passes through (4/9, 0.5), so all cross there.
-                    Vertex vert = new Vertex((double)i / num + y * (j + 0.5), xUpper * (j + 0.5), 1);
-
-                    vertices[i][j] = vert;
+                    vertices[i][j] = new Vertex((double)i / num + xStep * (j + 0.5), yStep * (j + 0.5), 1);
                 }
             }
             return vertices;

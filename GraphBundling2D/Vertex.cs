@@ -18,7 +18,6 @@ namespace GraphBundling2D
             X = x;
             Y = y;
             Z = z;                
-            color = new Color();
             color = Color.FromArgb(255, 0, 0, 0);
         }
 
