@@ -57,19 +57,16 @@ namespace KDEBundling
             float[] kernelTexture = new float[textW * textW];
 
             int radius = textW / 2;
-            double value = 0;
-
             int IndexFastest = 0;
             for (int i = 0; i < textW; i++)
             {
                 for (int j = 0; j < textW; j++)
                 {
-                    double dist = Math.Sqrt((i - radius) * (i - radius) + (j - radius) * (j - radius)) / (double)radius;
+                    double dist = Math.Sqrt((i - radius) * (i - radius) + (j - radius) * (j - radius)) / radius;
                     IndexFastest = i + j * textW;
                     if (dist < 1.0d)
                     {
-                        value = 1.0d - Math.Pow(dist, 4);
-                        kernelTexture[IndexFastest] = (float)value;
+                        kernelTexture[IndexFastest] = (float)(1.0d - Math.Pow(dist, 4));
                     }
                     else
                         kernelTexture[IndexFastest] = 0.0f;
@@ -86,7 +83,7 @@ namespace KDEBundling
             PixelFormat.Red, PixelType.Float, text);
 
             GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMinFilter, (int)TextureMinFilter.Linear);
-            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMinFilter.Linear);
+            GL.TexParameter(TextureTarget.Texture2D, TextureParameterName.TextureMagFilter, (int)TextureMagFilter.Linear);
             
         }
 

@@ -15,7 +15,7 @@ namespace KDEBundling
     /// </summary>
     public class KDEBundling
     {
-        #region class1
+        #region Iteration
         /// <summary>
         /// One stage of the bundling schedule: Count passes on a TextureWidth x TextureWidth map
         /// with the given splat size and factors.
@@ -75,18 +75,18 @@ namespace KDEBundling
 
         private Record[][] Clone(Record[][] RecordsOriginal)
         {
-            Record[][] rec0 = new Record[RecordsOriginal.Length][];
+            Record[][] copy = new Record[RecordsOriginal.Length][];
 
             for (int i = 0; i < RecordsOriginal.Length; i++)
             {
-                rec0[i] = new Record[RecordsOriginal[i].Length];
+                copy[i] = new Record[RecordsOriginal[i].Length];
                 for (int j = 0; j < RecordsOriginal[i].Length; j++)
                 {
-                    rec0[i][j] = Record.Clone(RecordsOriginal[i][j]);
+                    copy[i][j] = Record.Clone(RecordsOriginal[i][j]);
                 }
             }
 
-            return rec0;
+            return copy;
         }
 
         /// <summary>
@@ -129,18 +129,18 @@ namespace KDEBundling
         /// </summary>
         public void DoBundling()
         {
-            List<Iteration> is_List = new List<Iteration>();
+            List<Iteration> iterations = new List<Iteration>();
 
-            if (is_List.Count == 0)
+            if (iterations.Count == 0)
             {
-                is_List.Add(new Iteration(20, 100, 15, 1.0d, 0.05, true));
-                is_List.Add(new Iteration(10, 200, 15, 1.0d, 0.05, true));
-                is_List.Add(new Iteration(5, 200, 15, 0.3d, 0.1, true));
+                iterations.Add(new Iteration(20, 100, 15, 1.0d, 0.05, true));
+                iterations.Add(new Iteration(10, 200, 15, 1.0d, 0.05, true));
+                iterations.Add(new Iteration(5, 200, 15, 0.3d, 0.1, true));
             }
 
             int curW = 0;
 
-            foreach (var iter in is_List)
+            foreach (var iter in iterations)
             {
                 // Buffers, index grid and framebuffer object are rebuilt only when the width
                 // changes, so the second 200 stage reuses those of the first.
@@ -153,33 +153,27 @@ namespace KDEBundling
                     curW = iter.TextureWidth;
                 }
 
-                double smFactor = iter.SmoothingFactor;
-                double attrFactor = iter.AttractionFactor;
-                bool doResampl = iter.DoResampling;
-
-                int kerSize = iter.KernelSize;
-
                 for (int i = 0; i < iter.Count; i++)
                 {
                     // The obstacle radius is always passed as zero.
-                    DoBundling(RecordsCurrent, smFactor, AccMap, attrFactor, kerSize, 0.0d, doResampl);
+                    DoBundling(RecordsCurrent, iter.SmoothingFactor, AccMap, iter.AttractionFactor, iter.KernelSize, 0.0d, iter.DoResampling);
                 }
             }
         }
         public void DoBundlingWithAccMapNormalization()
         {
-            List<Iteration> is_List = new List<Iteration>();
+            List<Iteration> iterations = new List<Iteration>();
 
-            if (is_List.Count == 0)
+            if (iterations.Count == 0)
             {
-                is_List.Add(new Iteration(20, 100, 15, 1.0d, 0.05, true));
-                is_List.Add(new Iteration(10, 200, 15, 1.0d, 0.05, true));
-                is_List.Add(new Iteration(5, 200, 15, 0.3d, 0.1, true));
+                iterations.Add(new Iteration(20, 100, 15, 1.0d, 0.05, true));
+                iterations.Add(new Iteration(10, 200, 15, 1.0d, 0.05, true));
+                iterations.Add(new Iteration(5, 200, 15, 0.3d, 0.1, true));
             }
 
             int curW = 0;
 
-            foreach (var iter in is_List)
+            foreach (var iter in iterations)
             {
                 if (curW != iter.TextureWidth)
                 {
@@ -189,38 +183,32 @@ namespace KDEBundling
                     curW = iter.TextureWidth;
                 }
 
-                double smFactor = iter.SmoothingFactor;
-                double attrFactor = iter.AttractionFactor;
-                bool doResampl = iter.DoResampling;
-
-                int kerSize = iter.KernelSize;
-
                 for (int i = 0; i < iter.Count; i++)
                 {
-                    DoBundlingWithNormalization(RecordsCurrent, smFactor, AccMap, attrFactor, kerSize, 0.0d, doResampl);
+                    DoBundlingWithNormalization(RecordsCurrent, iter.SmoothingFactor, AccMap, iter.AttractionFactor, iter.KernelSize, 0.0d, iter.DoResampling);
                 }
             }
         }
         /// <summary>
         /// Same pass as DoBundling except the splat also uploads the normalized map into a texture.
         /// </summary>
-        private void DoBundlingWithNormalization(Record[][] recs, double smoothingFactor, float[] accD, double attractionFactor, int kenelSize, double obstacleRadius, bool doResampling)
+        private void DoBundlingWithNormalization(Record[][] recs, double smoothingFactor, float[] accD, double attractionFactor, int kernelSize, double obstacleRadius, bool doResampling)
         {
             RecordsCurrent = recs;
             // Order matters: the gradient step reads the map that this splat has just filled, and
             // smoothing then works on the moved points.
-            TheFBOAcc.ComputeSplattingWithMapNormalization(AccTexSize, kenelSize, RecordsCurrent, accD);
+            TheFBOAcc.ComputeSplattingWithMapNormalization(AccTexSize, kernelSize, RecordsCurrent, accD);
             ApplyGradient_Selrelia(RecordsCurrent, accD, AccTexSize, attractionFactor, obstacleRadius);
-            SmoothTrails2(RecordsCurrent, smoothingFactor);
+            SmoothTrails(RecordsCurrent, smoothingFactor);
             if (doResampling)
                 RecordsCurrent = AddRemovePoints(RecordsCurrent, PointRemoveDistance, PointSplitDistant);
         }
-        private void DoBundling(Record[][] recs, double smoothingFactor, float[] accD, double attractionFactor, int kenelSize, double obstacleRadius, bool doResampling)
+        private void DoBundling(Record[][] recs, double smoothingFactor, float[] accD, double attractionFactor, int kernelSize, double obstacleRadius, bool doResampling)
         {
             RecordsCurrent = recs;
-            TheFBOAcc.ComputeSplatting(AccTexSize, kenelSize, RecordsCurrent, accD);
+            TheFBOAcc.ComputeSplatting(AccTexSize, kernelSize, RecordsCurrent, accD);
             ApplyGradient_Selrelia(RecordsCurrent, accD, AccTexSize, attractionFactor, obstacleRadius);
-            SmoothTrails2(RecordsCurrent, smoothingFactor);
+            SmoothTrails(RecordsCurrent, smoothingFactor);
             if (doResampling)
                 RecordsCurrent = AddRemovePoints(RecordsCurrent, PointRemoveDistance, PointSplitDistant);
         }
@@ -237,11 +225,11 @@ namespace KDEBundling
                     if (x < w - step && y < w - step)
                     {
                         ind = y * w + x;
-                        Vector3 p0 = new Vector3((float)x / (float)w, (float)y / (float)w, accMap[ind]);
+                        Vector3 p0 = new Vector3((float)x / w, (float)y / w, accMap[ind]);
                         ind = (y) * w + (x + step);
-                        Vector3 p1 = new Vector3((float)(x + step) / (float)w, (float)y / (float)w, accMap[ind]);
+                        Vector3 p1 = new Vector3((float)(x + step) / w, (float)y / w, accMap[ind]);
                         ind = (y + step) * AccTexSize + x;
-                        Vector3 p2 = new Vector3((float)x / (float)w, (float)(y + step) / (float)w, accMap[ind]);
+                        Vector3 p2 = new Vector3((float)x / w, (float)(y + step) / w, accMap[ind]);
                         ind = y * w + x;
                         normals[ind] = Vector3.Cross(p1 - p0, p2 - p0);
                         normals[ind].Normalize();
@@ -266,7 +254,7 @@ namespace KDEBundling
         /// </summary>
         private Record[][] AddRemovePoints(Record[][] data, double reMoveDist, double splitDist)
         {
-            Record[][] smoothededgeOut = new Record[data.Length][];
+            Record[][] resampledTrails = new Record[data.Length][];
             double reMoveDist2 = reMoveDist * reMoveDist;
             double splitDist2 = splitDist * splitDist;
             Parallel.For(0, data.Length, (i) =>
@@ -318,17 +306,17 @@ namespace KDEBundling
                     r.TimeInt = timeIntS + timesStep * j;
                 }
 
-                smoothededgeOut[i] = line.ToArray();
+                resampledTrails[i] = line.ToArray();
             });
 
-            return smoothededgeOut;
+            return resampledTrails;
         }
 
         /// <summary>
         /// Ten rounds of blending each inner point toward the mean of up to nine neighbours; end
         /// points never move.
         /// </summary>
-        private void SmoothTrails2(Record[][] data, double interp)
+        private void SmoothTrails(Record[][] data, double interp)
         {
             Parallel.For(0, data.Length, (i) =>
             {
@@ -398,7 +386,7 @@ namespace KDEBundling
                     float px = p - accMap[ind + 1];
                     float py = p - accMap[ind + gradientW];
 
-                    Vector2 grad = new Vector2((float)px, (float)py);
+                    Vector2 grad = new Vector2(px, py);
 
                     //normalize
                     if (grad.Length > 5e-06f)
